@@ -705,7 +705,7 @@ namespace InstallerBootstrapperApplication
                                 // If the result is unmatching, we should skip. This is likely due to using the cancel button.
                                 if ((e.UIHint & 0xF) == (int)msgbox)
                                 {
-                                    e.Result = result;
+                                    e.Result = (Result)result;
                                 }
                             }
                         }

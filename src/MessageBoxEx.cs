@@ -113,4 +113,32 @@ namespace InstallerBootstrapperApplication
 
         #endregion
     }
+
+    /// <summary>
+    /// The button sets of a message box, numbered as the low bits of an engine error's UIHint.
+    /// </summary>
+    public enum MessageBoxExButtons
+    {
+        OK = 0,
+        OKCancel,
+        AbortRetryIgnore,
+        YesNoCancel,
+        YesNo,
+        RetryCancel = 5
+    }
+
+    /// <summary>
+    /// The button a message box was closed with, numbered as the engine's Result.
+    /// </summary>
+    public enum MessageBoxExResult
+    {
+        None = 0,
+        OK = 1,
+        Cancel,
+        Abort,
+        Retry,
+        Ignore,
+        Yes,
+        No = 7
+    }
 }

@@ -10,6 +10,16 @@ using WixToolset.Mba.Core;
 namespace InstallerBootstrapperApplication
 {
     /// <summary>
+    /// The product a bundle installs, as its numeric ProductType variable gives it.
+    /// </summary>
+    public enum eProductType
+    {
+        Tortenia = 0,
+        NLS = 1,
+        VaultAdmin = 2
+    }
+
+    /// <summary>
     /// Stores package specific information available for features
     /// </summary>
     public class FeatureData : IComparable<FeatureData>

@@ -4,6 +4,19 @@ using WixToolset.Mba.Core;
 
 namespace InstallerBootstrapperApplication
 {
+    /// <summary>
+    /// Where the search for a newer bundle stands.
+    /// </summary>
+    public enum UpdateState
+    {
+        Unknown,
+        Initializing,
+        Checking,
+        Current,
+        Available,
+        Failed
+    }
+
     public class UpdateViewModel : PropertyNotifyBase
     {
         #region Constructor
