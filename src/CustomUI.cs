@@ -49,9 +49,11 @@ namespace InstallerBootstrapperApplication
         public static Model Model { get; private set; }
 
         /// <summary>
-        /// The WPF window for the bootstrapper application.
+        /// The WPF window for the bootstrapper application. It is held as an object, so that this
+        /// class loads, and the host can create it, where WPF's assemblies are absent.
         /// </summary>
-        public static Window View { get; private set; }
+        public static Window View { get { return (Window)m_View; } private set { m_View = value; } }
+        private static object m_View;
 
         /// <summary>
         /// Dispatcher that created this bootstrapper application.
@@ -66,6 +68,8 @@ namespace InstallerBootstrapperApplication
         /// </remarks>
         protected override void Run()
         {
+            WaitForDebugger();
+
             this.Engine.Log(LogLevel.Verbose, "Starting Boostrapper Application");
 
             // Create our model

@@ -1,5 +1,7 @@
 using WixToolset.Mba.Core;
 
+[assembly: BootstrapperApplicationFactory(typeof(InstallerBootstrapperApplication.CustomUIFactory))]
+
 namespace InstallerBootstrapperApplication
 {
     /// <summary>
