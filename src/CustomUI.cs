@@ -162,8 +162,8 @@ namespace InstallerBootstrapperApplication
         }
 
         /// <summary>
-        /// Plans only when the command line gives a layout directory. With none, it records the
-        /// current directory and does not call Plan.
+        /// Plans the layout into the command line's layout directory, or into the current
+        /// directory when none is given.
         /// </summary>
         public static void PlanLayout()
         {
@@ -175,9 +175,9 @@ namespace InstallerBootstrapperApplication
             else
             {
                 Model.m_LayoutDirectory = Model.m_Command.LayoutDirectory;
-
-                Plan(Model.m_Command.Action);
             }
+
+            Plan(Model.m_Command.Action);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Burn;
 using InstallerBootstrapperApplication;
 using WixToolset.Mba.Core;
@@ -27,13 +28,13 @@ namespace InstallerBootstrapperApplication.Tests
         /// Joins the program as the host does: the engine and its command, the factory the assembly
         /// names, its Create, then the model Run makes.
         /// </summary>
-        private static Model CreateModel(string features, string productType = "0")
+        private static Model CreateModel(string features, string productType = "0", string action = "-install")
         {
             File.WriteAllText(Path.Combine(Folder, BootstrapperApplicationData.DefaultFileName), BundleData);
             File.WriteAllText(Path.Combine(Folder, "TestProductMsiFeatures.txt"), features);
 
             var engine = new Engine(Folder);
-            var command = engine.ParseCommandLine(new[] { "-quiet", "ProductNameNoVer=TestProduct", "ProductMajorMinorVersion=21.0", "ProductType=" + productType });
+            var command = engine.ParseCommandLine(new[] { action, "-quiet", "ProductNameNoVer=TestProduct", "ProductMajorMinorVersion=21.0", "ProductType=" + productType });
             var attribute = typeof(CustomUIFactory).Assembly.GetCustomAttribute<BootstrapperApplicationFactoryAttribute>();
             var factory = (BaseBootstrapperApplicationFactory)Activator.CreateInstance(attribute.BootstrapperApplicationFactoryType);
             return new Model((CustomUI)factory.CreateBootstrapperApplication(engine, command));
@@ -91,6 +92,22 @@ namespace InstallerBootstrapperApplication.Tests
 
             Assert.Equal("Main program", model.GetPackageName("MainMsi"));
             Assert.Equal("OtherMsi", model.GetPackageName("OtherMsi"));
+        }
+
+        [Fact]
+        public void LayoutWithNoFolderPlansIntoTheCurrentFolder()
+        {
+            Model model = CreateModel(string.Empty, action: "-layout");
+            ((Engine)model.m_Engine).Application = (IBootstrapperApplication)model.m_Bootstrapper;
+            typeof(CustomUI).GetProperty(nameof(CustomUI.Model)).SetValue(null, model);
+            var planned = new ManualResetEventSlim();
+            model.m_Bootstrapper.PlanComplete += (sender, e) => planned.Set();
+
+            CustomUI.PlanLayout();
+
+            Assert.True(planned.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(LaunchAction.Layout, model.m_PlannedAction);
+            Assert.Equal(Directory.GetCurrentDirectory(), model.m_LayoutDirectory);
         }
     }
 }
