@@ -450,6 +450,7 @@ namespace InstallerBootstrapperApplication
                     DowngradeMessage = string.Format("There is already a newer version of {0} installed on this machine.", CustomUI.Model.m_Product);
                     MessageBoxEx.Show(DowngradeMessage + "\nThe installer will now close.");
                     CustomUI.BootstrapperDispatcher.InvokeShutdown();
+                    return;
                 }
                 // Older installer detected in this step - prompt user to Upgrade in the UI
                 else if (UpgradeDetectionState.Older == m_MainViewModel.UpgradeDetectState)
@@ -462,6 +463,7 @@ namespace InstallerBootstrapperApplication
                 {
                     MessageBoxEx.Show(string.Format("You are attempting to install a version of {0} that already exists on the system. If you wish to Repair or Uninstall it, please use Windows Settings and Program/App to mange this", CustomUI.Model.m_Product));
                     CustomUI.BootstrapperDispatcher.InvokeShutdown();
+                    return;
                 }
 
                 // Check for layout changes, these need to get processed in this event (invoke plan on the engine)
