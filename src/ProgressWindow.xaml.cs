@@ -23,7 +23,7 @@ namespace InstallerBootstrapperApplication
             // XAML is loaded.
             SetupUIStrings();
             // This constructor starts the timer at once. It polls ProgressFinished every second on
-            // the view model's dispatcher.
+            // the view model's dispatcher, and stops once it is set.
             DispatcherTimer m_DispatchFinishTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Normal, OnDispatcherTimerTick, m_ViewModel.m_Dispatcher);
         }
 
@@ -48,7 +48,10 @@ namespace InstallerBootstrapperApplication
         private void OnDispatcherTimerTick(object sender, EventArgs e)
         {
             if (m_ViewModel.m_ProgressViewModel.ProgressFinished)
+            {
+                ((DispatcherTimer)sender).Stop();
                 InstallFinished();
+            }
         }
 
         public void InstallFinished()
