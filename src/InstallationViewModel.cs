@@ -814,7 +814,8 @@ namespace InstallerBootstrapperApplication
                     var state = FeatureState.Local;
                     // A missing registry key or value defaults the feature to Local, which means
                     // checked.
-                    var features = CustomUI.Model.m_InstallerRegistry64?.OpenSubKey("Features");
+                    using var installer = CustomUI.Model.m_InstallerRegistry64;
+                    using var features = installer?.OpenSubKey("Features");
                     if (features != null)
                     {
                         // The stored registry value is cast to FeatureState.

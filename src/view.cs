@@ -16,7 +16,8 @@ namespace InstallerBootstrapperApplication
         /// Validate casts these values to InstallTabControl.SelectedIndex, so their order has to
         /// match the positions of the tabs left after InitializeUI removes the ones a mode does not
         /// use. For an install, Update, Repair and Uninstall are removed, which leaves Welcome at
-        /// 0, Eula at 1, Licensing at 2, Registration at 3 and Directories at 4.
+        /// 0, Eula at 1, Licensing at 2, Registration at 3 and Directories at 4. Vault admin also
+        /// loses Licensing and Registration, so Validate finds the Directories tab by its item.
         /// </summary>
         private enum eTabs { Welcome, Eula, Licensing, Registration, Directories, Other, Update };
         /// <summary>
@@ -486,6 +487,7 @@ namespace InstallerBootstrapperApplication
                     if (key != null)
                     {
                         path = (string)key.GetValue("InstallPath", "");
+                        key.Close();
                     }
 
                     // Sometimes 32 bit and 64 bit installers do a different job
@@ -498,6 +500,7 @@ namespace InstallerBootstrapperApplication
                         if (key != null)
                         {
                             path = (string)key.GetValue("InstallPath", "");
+                            key.Close();
                         }
                     }
 
@@ -878,7 +881,7 @@ namespace InstallerBootstrapperApplication
             if (failMessage != string.Empty)
             {
                 MessageBoxEx.Show(failMessage, "Invalid Input");
-                InstallTabControl.SelectedIndex = (int)failTabPage;
+                InstallTabControl.SelectedIndex = (failTabPage == eTabs.Directories ? InstallTabControl.Items.IndexOf(DirectoriesTab) : (int)failTabPage);
                 retval = false;
             }
             
