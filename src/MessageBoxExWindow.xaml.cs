@@ -39,26 +39,22 @@ namespace InstallerBootstrapperApplication
             switch (icon)
             {
                 case MessageBoxImage.Hand:
-                    Icon = Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.SystemIcons.Hand.ToBitmap().GetHbitmap(),
-                                                               System.IntPtr.Zero,
+                    Icon = Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Hand.Handle,
                                                                Int32Rect.Empty,
                                                                BitmapSizeOptions.FromEmptyOptions());
                     break;
                 case MessageBoxImage.Question:
-                    Icon = Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.SystemIcons.Question.ToBitmap().GetHbitmap(),
-                                                               System.IntPtr.Zero,
+                    Icon = Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Question.Handle,
                                                                Int32Rect.Empty,
                                                                BitmapSizeOptions.FromEmptyOptions());
                     break;
                 case MessageBoxImage.Exclamation:
-                    Icon = Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.SystemIcons.Exclamation.ToBitmap().GetHbitmap(),
-                                                               System.IntPtr.Zero,
+                    Icon = Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Exclamation.Handle,
                                                                Int32Rect.Empty,
                                                                BitmapSizeOptions.FromEmptyOptions());
                     break;
                 case MessageBoxImage.Asterisk:
-                    Icon = Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.SystemIcons.Asterisk.ToBitmap().GetHbitmap(),
-                                                               System.IntPtr.Zero,
+                    Icon = Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Asterisk.Handle,
                                                                Int32Rect.Empty,
                                                                BitmapSizeOptions.FromEmptyOptions());
                     break;
