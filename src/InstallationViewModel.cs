@@ -585,8 +585,7 @@ namespace InstallerBootstrapperApplication
                 3 > retries)
             {
                 m_DownloadRetries[e.PackageOrContainerId] = retries + 1;
-                int result = e.Status;
-                switch (result)
+                switch (e.Status)
                 {
                     // These codes are not retried because retrying cannot change the outcome.
                     case unchecked((int)0x80070002): // File not found.

@@ -268,10 +268,9 @@ namespace InstallerBootstrapperApplication
             string strFullFilePath = string.Format("{0}\\{1}MsiFeatures.txt", m_Manifest.BADataFile.DirectoryName, m_Product);
             if (File.Exists(strFullFilePath))
             {
-                string file = File.ReadAllText(strFullFilePath);
-                if (file != string.Empty)
+                string strFile = File.ReadAllText(strFullFilePath);
+                if (strFile != string.Empty)
                 {
-                    string strFile = file;
                     int indexL = -1;
                     while ((indexL = strFile.IndexOf(';')) > -1)
                     {

@@ -29,14 +29,13 @@ namespace InstallerBootstrapperApplication
 
         private void OnCancelBtnClick(object sender, RoutedEventArgs e)
         {
-            MainViewModel viewModel = m_ViewModel;
             // Cancel acts only while applying. AutoClose is set only if the view model accepted
             // the cancel.
-            if (InstallationState.Applying == viewModel?.InstallState)
+            if (InstallationState.Applying == m_ViewModel?.InstallState)
             {
-                viewModel.OnCancel();
-                if (viewModel.Canceled)
-                    viewModel.AutoClose = true;
+                m_ViewModel.OnCancel();
+                if (m_ViewModel.Canceled)
+                    m_ViewModel.AutoClose = true;
             }
         }
 

@@ -27,8 +27,7 @@ namespace InstallerBootstrapperApplication
         [Conditional("DEBUG"), DebuggerStepThrough]
         public void VerifyPropertyName(string propertyName)
         {
-            var myType = TypeDescriptor.GetProperties(this)[propertyName];
-            _ = myType;
+            _ = TypeDescriptor.GetProperties(this)[propertyName];
         }
 
         protected virtual void OnPropertyChanged(string propertyName)

@@ -1078,10 +1078,9 @@ namespace InstallerBootstrapperApplication
         {
             // Stops after the first entry instead of listing the whole folder. For an empty folder
             // MoveNext returns false.
-            var enumerator = Directory.EnumerateFileSystemEntries(path);
-            using (var enumerator2 = enumerator.GetEnumerator())
+            using (var enumerator = Directory.EnumerateFileSystemEntries(path).GetEnumerator())
             {
-                return !enumerator2.MoveNext();
+                return !enumerator.MoveNext();
             }
         }
     }
