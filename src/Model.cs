@@ -274,9 +274,9 @@ namespace InstallerBootstrapperApplication
                     int indexL = -1;
                     while ((indexL = strFile.IndexOf(';')) > -1)
                     {
-                        string strF= strFile.Substring(0, indexL);
+                        string strFeature = strFile.Substring(0, indexL);
                         strFile = strFile.Substring(indexL + 1);
-                        AddFeature(strF);
+                        AddFeature(strFeature);
                     }
                     // The last entry does not need a trailing ';' to be added. For example,
                     // "A#One;B#Two" adds both A and B.

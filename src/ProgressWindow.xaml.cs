@@ -24,7 +24,7 @@ namespace InstallerBootstrapperApplication
             SetupUIStrings();
             // This constructor starts the timer at once. It polls ProgressFinished every second on
             // the view model's dispatcher, and stops once it is set.
-            DispatcherTimer m_DispatchFinishTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Normal, OnDispatcherTimerTick, m_ViewModel.m_Dispatcher);
+            DispatcherTimer finishTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Normal, OnDispatcherTimerTick, m_ViewModel.m_Dispatcher);
         }
 
         private void OnCancelBtnClick(object sender, RoutedEventArgs e)

@@ -88,7 +88,7 @@ namespace InstallerBootstrapperApplication
             {
                 if (m_UpdateCommand is null)
                 {
-                    m_UpdateCommand = new RelayCommand((object param) => CustomUI.Plan((LaunchAction.UpdateReplace)), (object param) => CanUpdate);
+                    m_UpdateCommand = new RelayCommand((object param) => CustomUI.Plan(LaunchAction.UpdateReplace), (object param) => CanUpdate);
                 }
                 return m_UpdateCommand;
             }

@@ -711,10 +711,10 @@ namespace InstallerBootstrapperApplication
                     m_InstallPath = (string)key.GetValue("InstallPath", "");
                     m_DataPath = (string)key.GetValue("DataPath", "");
 
-                    string sepp = (string)key.GetValue("Shortcut", "");
+                    string shortcut = (string)key.GetValue("Shortcut", "");
                     // Only the exact string "1" means a shortcut. A missing value reads as "" and
                     // gives false.
-                    m_CreateShortcut = (sepp.CompareTo("1") == 0 ? true : false);
+                    m_CreateShortcut = (shortcut.CompareTo("1") == 0 ? true : false);
                 }
             }
             else if (m_Mode == LaunchAction.Uninstall && CustomUI.Model.m_ProductType == eProductType.Tortenia)
