@@ -171,15 +171,15 @@ namespace InstallerBootstrapperApplication
             {
                 if (m_ProductType == eProductType.Tortenia)
                 {
-                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + @"\" + CustomUI.Model.m_Product + @"\" + CustomUI.Model.m_Product + CustomUI.Model.m_MajorVersion, false);
+                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + CustomUI.Model.m_Product + "\\" + CustomUI.Model.m_Product + CustomUI.Model.m_MajorVersion, false);
                 }
                 else if (m_ProductType == eProductType.NLS)
                 {
-                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + @"\" + @"Tortenia\\" + @"License\\" + @"NLS\\" + CustomUI.Model.m_MajorVersion, false);
+                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Tortenia\\License\\NLS\\" + CustomUI.Model.m_MajorVersion, false);
                 }
                 else if (m_ProductType == eProductType.VaultAdmin)
                 {
-                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + @"\" + @"Tortenia\\" + @"VaultAdmin\\" + CustomUI.Model.m_MajorVersion, false);
+                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Tortenia\\VaultAdmin\\" + CustomUI.Model.m_MajorVersion, false);
                 }
                 else
                     return null;
@@ -196,15 +196,15 @@ namespace InstallerBootstrapperApplication
             {
                 if (m_ProductType == eProductType.Tortenia)
                 {
-                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\" + @"\" + CustomUI.Model.m_Product + @"\" + CustomUI.Model.m_Product + CustomUI.Model.m_MajorVersion, false);
+                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\" + CustomUI.Model.m_Product + "\\" + CustomUI.Model.m_Product + CustomUI.Model.m_MajorVersion, false);
                 }
                 else if (m_ProductType == eProductType.NLS)
                 {
-                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\" + @"\" + @"Tortenia\\" + @"License\\" + @"NLS\\" + CustomUI.Model.m_MajorVersion, false);
+                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Tortenia\\License\\NLS\\" + CustomUI.Model.m_MajorVersion, false);
                 }
                 else if (m_ProductType == eProductType.VaultAdmin)
                 {
-                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\" + @"\" + @"Tortenia\\" + @"VaultAdmin\\" + CustomUI.Model.m_MajorVersion, false);
+                    return Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Tortenia\\VaultAdmin\\" + CustomUI.Model.m_MajorVersion, false);
                 }
                 else
                     return null;

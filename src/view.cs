@@ -483,7 +483,7 @@ namespace InstallerBootstrapperApplication
                 {
                     string path = "";
 
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\\\" + CustomUI.Model.m_Product + "\\" + CustomUI.Model.m_Product, false);
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + CustomUI.Model.m_Product + "\\" + CustomUI.Model.m_Product, false);
                     if (key != null)
                     {
                         path = (string)key.GetValue("InstallPath", "");
@@ -496,7 +496,7 @@ namespace InstallerBootstrapperApplication
                     // so that we are sure to migrate it no matter what.
                     if (path == string.Empty)
                     {
-                        key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\\\" + CustomUI.Model.m_Product + "\\" + CustomUI.Model.m_Product, false);
+                        key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\" + CustomUI.Model.m_Product + "\\" + CustomUI.Model.m_Product, false);
                         if (key != null)
                         {
                             path = (string)key.GetValue("InstallPath", "");
